@@ -1,0 +1,17 @@
+using UnityEngine;
+using System;
+
+public  static class Utils {
+
+	public static T GetUI<T>(GameObject src, string name)
+    {
+        return src.transform.FindChild(name).GetComponent<T>();
+    }
+
+    public static string BytesToString(byte[] bytes)
+    {
+        char[] strigyfied = new char[bytes.Length / sizeof(char)];
+        Buffer.BlockCopy(bytes, 0, strigyfied, 0, bytes.Length);
+        return new string(strigyfied);
+    }
+}
