@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 // The engine's state is static: the tests run one after another, each from a freshly loaded Menu.
@@ -17,6 +18,8 @@ using Xunit;
 public class JobTests {
 
 	private const string HitPlayer1 = "peer \"Player 2\" CmdPlayerTakeDamage \"Player 2\" \"Player 1\" 30";
+	// A shot from Player 2's game that names another shooter and more damage than the weapon's.
+	private const string ForgedHitPlayer1 = "peer \"Player 2\" CmdPlayerTakeDamage \"Player 1\" \"Player 1\" 100";
 
 	public JobTests() {
 		Game.paced = false;
@@ -204,11 +207,19 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void FireHitsAnotherPlayerInLine() {
+	public void FireHitsOnlyTheNearestPlayerInLine() {
 		Host("Ann", "Nuketown", "Alpha");
-		string fired = Run("join 0 5 10", "hold Mouse0", "wait 0.02", "show");
+		Run("join 0 5 10", "join 0 5 20");
+		// The victims' own games, where RpcTakeDamage acts: their copies here stand in for them.
+		PlayerManager[] victims = new[] { "Player 2", "Player 3" }.Select(n => GameObject.Find(n).GetComponent<PlayerManager>()).ToArray();
+		foreach (PlayerManager victim in victims) {
+			victim.enabled = false;
+			victim.GetComponent<NetworkIdentity>().isLocalPlayer = true;
+		}
+		string fired = Run("hold Mouse0", "wait 0.02", "show");
 		Assert.Contains("Hitmarker\n", fired);
 		Assert.Contains("HealthBarSlider value=0.00", fired);
+		Assert.Equal(new[] { 70, 100 }, victims.Select(v => v.playerHealth));
 	}
 
 	[Fact]
@@ -230,9 +241,11 @@ public class JobTests {
 		string hurt = Run("join 0 5 10", HitPlayer1, "wait 0.5", "show");
 		Assert.Contains("HealthBarSlider value=0.30", hurt);
 		Assert.Contains("HurtImage alpha=0.30", hurt);
-		string dead = Run("hold K", "hold Tab", "wait 0.1", "show");
+		Assert.Contains("HealthBarSlider value=0.60", Run(ForgedHitPlayer1, "wait 0.1", "show"));
+		string dead = Run(ForgedHitPlayer1, ForgedHitPlayer1, "hold Tab", "wait 0.1", "show");
 		Assert.Contains("RespawnText \"Respawn In: 5\"", dead);
-		Assert.Contains("Ann 1 1", Board(dead));
+		Assert.Contains("Ann 0 1", Board(dead));
+		Assert.Contains("Player 2 1 0", Board(dead));
 		Assert.DoesNotContain("Player 1 pos=", dead);
 		Assert.False(player.transform.FindChild("Body").gameObject.activeSelf);
 		Assert.False(player.GetComponent<PlayerMovement>().enabled);
@@ -242,6 +255,8 @@ public class JobTests {
 		Assert.True(player.GetComponent<PlayerMovement>().enabled);
 		float[] at = Pos(back);
 		Assert.Equal(20f, Math.Abs(at[0]) + Math.Abs(at[2]));
+		// Standing before death gathered no downward speed: from the spawn point it falls, and does not drop at once.
+		Assert.InRange(at[1], 5.2f, 6f);
 	}
 
 	[Fact]

@@ -14,6 +14,7 @@ public class PlayerAction : NetworkBehaviour {
 	[SerializeField]
 	private Animator anim;
 	private AnimatorStateInfo baseAnim;
+	private const int shotDamage = 30;
 
 	private void Start() {
 		mm = GameObject.Find("MatchManager").GetComponent<MatchManager>();
@@ -93,13 +94,15 @@ public class PlayerAction : NetworkBehaviour {
 			Transform tempTransform = hitList[x].collider.transform.root;
 			if(tempTransform.tag == "Player" && tempTransform.name != transform.name) {
 				manager.ShowHitmarker();
-				CmdPlayerTakeDamage(transform.root.name, tempTransform.name, 30);
+				CmdPlayerTakeDamage(transform.root.name, tempTransform.name, shotDamage);
+				break;
 			}
 		}
 	}
 
 	[Command]
 	private void CmdPlayerTakeDamage(string playerShot, string playerDamaged, int damage) {
-		GameManager.GetPlayer(playerDamaged).RpcTakeDamage(playerShot, damage);
+		// The shooter is the player whose command this is, and the damage the weapon's: neither is taken from the client.
+		GameManager.GetPlayer(playerDamaged).RpcTakeDamage(transform.root.name, shotDamage);
 	}
 }

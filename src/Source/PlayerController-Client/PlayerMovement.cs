@@ -8,7 +8,8 @@ public class PlayerMovement : NetworkBehaviour {
     private const float walkSpeed = 12f;
     private const float runSpeed = 20f;
     private const float jumpHeight = 24f;
-    private const float gravity = 1.22625f;
+    // Per second: the pull of 1.22625 a frame at 60 frames a second.
+    private const float gravity = 1.22625f * 60f;
     private const float lookSmoothTime = 2f;
     private const float moveSmoothTime = 14f;
     private float xRotation;
@@ -95,7 +96,11 @@ public class PlayerMovement : NetworkBehaviour {
         {
             currentMovement.y = jumpHeight;
         }
-        currentMovement -= new Vector3(0f, gravity, 0f);
+        else if (contr.isGrounded)
+        {
+            currentMovement.y = 0f;
+        }
+        currentMovement -= new Vector3(0f, gravity * Time.deltaTime, 0f);
         currentMovement = transform.rotation * currentMovement;
         contr.Move(currentMovement * Time.deltaTime);
     }
