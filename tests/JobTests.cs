@@ -230,7 +230,7 @@ public class JobTests {
 		Assert.Contains("HealthBarSlider value=0.00", alone);
 		PlayerAction action = GameObject.Find("Player 1").GetComponent<PlayerAction>();
 		RaycastHit[] hits = new[] { 30f, 10f, 20f, 0f }.Select(z => new RaycastHit { point = new Vector3(0f, 6f, z) }).ToArray();
-		MethodInfo sort = typeof(PlayerAction).GetMethod("CSorttList", BindingFlags.Instance | BindingFlags.NonPublic);
+		MethodInfo sort = typeof(PlayerAction).GetMethod("SortByDistance", BindingFlags.Instance | BindingFlags.NonPublic);
 		Assert.Equal(new[] { 0f, 10f, 20f, 30f }, ((RaycastHit[])sort.Invoke(action, new object[] { hits })).Select(h => h.point.z));
 	}
 

@@ -215,10 +215,10 @@ public class MatchManager : NetworkManager {
 	}
 
 	public void HostServer() {
-		string serverName = mapText.text;
-		string playerName = serverNameInput.text == string.Empty ? "Server_" + Random.Range(1, 1000) : serverNameInput.text;
+		string mapName = mapText.text;
+		string serverName = serverNameInput.text == string.Empty ? "Server_" + Random.Range(1, 1000) : serverNameInput.text;
 
-		md.SetData(playerName + '/' + serverName);
+		md.SetData(serverName + '/' + mapName);
 		NetworkManager.singleton.networkPort = port;
 		fm.FadeOutSetup();
 		StartCoroutine(HostSetup());

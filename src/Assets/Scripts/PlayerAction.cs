@@ -64,11 +64,11 @@ public class PlayerAction : NetworkBehaviour {
 		return distList;
 	}
 
-	private RaycastHit[] CSorttList(RaycastHit[] targets) {
+	private RaycastHit[] SortByDistance(RaycastHit[] targets) {
 		int[] list = TargetToDistance(targets);
 
 		int[] count = new int[Mathf.Max(list) + 1];
-		RaycastHit[] sp = new RaycastHit[list.Length];
+		RaycastHit[] sorted = new RaycastHit[list.Length];
 
 		for(int x = 0; x < list.Length; x++) {
 			count[list[x]]++;
@@ -79,17 +79,17 @@ public class PlayerAction : NetworkBehaviour {
 		}
 
 		for(int i = 0; i < list.Length; i++) {
-			sp[count[list[i]] - 1] = targets[i];
+			sorted[count[list[i]] - 1] = targets[i];
 			count[list[i]]--;
 		}
 
-		return sp;
+		return sorted;
 	}
 
 	[Client]
 	public void Fire() {
 		RaycastHit[] hitList = Physics.RaycastAll(RayCastSpawn.transform.position, RayCastSpawn.transform.forward, Mathf.Infinity, mask);
-		hitList = CSorttList(hitList);
+		hitList = SortByDistance(hitList);
 		for(int x = 0; x < hitList.Length; x++) {
 			Transform tempTransform = hitList[x].collider.transform.root;
 			if(tempTransform.tag == "Player" && tempTransform.name != transform.name) {
@@ -101,7 +101,7 @@ public class PlayerAction : NetworkBehaviour {
 	}
 
 	[Command]
-	private void CmdPlayerTakeDamage(string playerShot, string playerDamaged, int damage) {
+	private void CmdPlayerTakeDamage(string playerShooting, string playerDamaged, int damage) {
 		// The shooter is the player whose command this is, and the damage the weapon's: neither is taken from the client.
 		GameManager.GetPlayer(playerDamaged).RpcTakeDamage(transform.root.name, shotDamage);
 	}

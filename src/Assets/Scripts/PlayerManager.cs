@@ -297,11 +297,11 @@ public class PlayerManager : NetworkBehaviour
     /// a command for the server to lower the player's health, where it is then synced to every client.
     /// </summary>
     [ClientRpc]
-    public void RpcTakeDamage(string playerShot, int ammount)
+    public void RpcTakeDamage(string playerShooting, int amount)
     {
         if (isLocalPlayer)
         {
-            CmdTakeDamage(playerShot, ammount);
+            CmdTakeDamage(playerShooting, amount);
         }
     }
 
@@ -310,12 +310,12 @@ public class PlayerManager : NetworkBehaviour
     /// and further actions are taken if the player's health is less than or equal to zero.
     /// </summary>
     [Command]
-    public void CmdTakeDamage(string playerShot, int ammount)
+    public void CmdTakeDamage(string playerShooting, int amount)
     {
         if (playerHealth > 0)
         {
             // Deal damage
-            playerHealth -= ammount;
+            playerHealth -= amount;
 
             // Reset regen timer
             RpcResetRegenTimer();
@@ -324,8 +324,8 @@ public class PlayerManager : NetworkBehaviour
             if (playerHealth <= 0)
             {
                 CmdAddDeath();
-                GameManager.GetPlayer(playerShot).RpcEnableKillPic();
-                GameManager.GetPlayer(playerShot).CmdAddKill();
+                GameManager.GetPlayer(playerShooting).RpcEnableKillPic();
+                GameManager.GetPlayer(playerShooting).CmdAddKill();
                 RpcDie();
                 StartCoroutine(RespawnDelay());
             }

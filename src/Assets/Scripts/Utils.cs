@@ -10,8 +10,8 @@ public  static class Utils {
 
     public static string BytesToString(byte[] bytes)
     {
-        char[] strigyfied = new char[bytes.Length / sizeof(char)];
-        Buffer.BlockCopy(bytes, 0, strigyfied, 0, bytes.Length);
-        return new string(strigyfied);
+        char[] stringified = new char[bytes.Length / sizeof(char)];
+        Buffer.BlockCopy(bytes, 0, stringified, 0, bytes.Length);
+        return new string(stringified);
     }
 }
