@@ -36,16 +36,16 @@ public class Checklist : MonoBehaviour {
 	}
 
 	public void SetNames(int id, string col_1, string col_2) {
-		items[id].GetComponent<Toggle>().transform.FindChild("Col_1").GetComponent<Text>().text = col_1;
-		items[id].GetComponent<Toggle>().transform.FindChild("Col_2").GetComponent<Text>().text = col_2;
+		items[id].transform.FindChild("Col_1").GetComponent<Text>().text = col_1;
+		items[id].transform.FindChild("Col_2").GetComponent<Text>().text = col_2;
 	}
 
 	public string[] GetItemData() {
 		string[] pair = new string[2] {string.Empty, string.Empty};
 		for(int x = 0; x < items.Length; x++) {
 			if(items[x].isOn) {
-				pair[0] = items[x].GetComponent<Toggle>().transform.FindChild("Col_1").GetComponent<Text>().text;
-				pair[1] = items[x].GetComponent<Toggle>().transform.FindChild("Col_2").GetComponent<Text>().text;
+				pair[0] = items[x].transform.FindChild("Col_1").GetComponent<Text>().text;
+				pair[1] = items[x].transform.FindChild("Col_2").GetComponent<Text>().text;
 				return pair;
 			}
 		}

@@ -58,7 +58,7 @@ public class MatchDiscovery : NetworkDiscovery {
 	}
 
 	public List<string> ServerKeys() {
-		return serverList.Keys.ToList<string>();
+		return serverList.Keys.ToList();
 	}
 
 	public void SetData(string data) {
@@ -66,7 +66,7 @@ public class MatchDiscovery : NetworkDiscovery {
 	}
 
 	public string GetIPFromName(string name) {
-		List<string> keyList = serverList.Keys.ToList<string>();
+		List<string> keyList = serverList.Keys.ToList();
 		foreach(string ip in keyList) {
 			if(serverList[ip].GetName() == name) {
 				return ip;
@@ -78,7 +78,7 @@ public class MatchDiscovery : NetworkDiscovery {
 	private IEnumerator CheckExpired() {
 		while(true) {
 			bool modified = false;
-			List<string> keyList = serverList.Keys.ToList<string>();
+			List<string> keyList = serverList.Keys.ToList();
 			foreach(string key in keyList) {
 				if(serverList[key].GetTime() <= Time.time) {
 					serverList.Remove(key);

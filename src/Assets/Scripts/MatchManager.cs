@@ -152,8 +152,7 @@ public class MatchManager : NetworkManager {
 		serverChecklist.Setup(md.ServerCount());
 
 		int x = 0;
-		List<string> serverList = md.ServerKeys();
-		foreach(string key in serverList) {
+		foreach(string key in md.ServerKeys()) {
 			serverChecklist.SetNames(x, md.GetName(key), md.GetMap(key));
 			x++;
 		}
