@@ -78,21 +78,15 @@ public class PlayerManager : NetworkBehaviour
     /// </summary>
     private void SetupPlayerUI()
     {
-        #region Variables
         playerUI = GameObject.Find("PlayerUI");
-        #endregion
         if (playerUI)
         {
-            #region Variables
             GameObject hurt = playerUI.transform.FindChild("Hurt").gameObject;
-            #endregion
             respawnText = Utils.GetUI<Text>(hurt, "RespawnText");
             respawnText.enabled = false;
             hurtImage = Utils.GetUI<Image>(hurt, "HurtImage");
             hurtImage.CrossFadeAlpha(0f, 0f, false);
-            #region Variables
             GameObject hud = playerUI.transform.FindChild("HUD").gameObject;
-            #endregion
             playerNameText = Utils.GetUI<Text>(hud, "PlayerNameText");
             StartCoroutine(SetTextPlayerName());
             healthBarSlider = Utils.GetUI<Slider>(hud, "HealthBarSlider");
@@ -360,7 +354,7 @@ public class PlayerManager : NetworkBehaviour
         // If the enemy was disabled....
         if (!isLocalPlayer && !value)
         {
-            ragdollInstance = (GameObject)Instantiate(ragdoll, transform.position, transform.rotation);
+            ragdollInstance = Instantiate(ragdoll, transform.position, transform.rotation);
             ragdollInstance.name = ragdoll.name;
         }
     }

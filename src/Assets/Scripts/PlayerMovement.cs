@@ -17,7 +17,7 @@ public class PlayerMovement : NetworkBehaviour {
     private float xPosition;
     private float zPosition;
     private const float baseSensitivity = 4f;
-    private float currentSensitivity = 4f;
+    private float currentSensitivity = baseSensitivity;
     private float currentXRotation;
     private float currentYRotation;
     private float currentXPosition;
