@@ -73,7 +73,7 @@ public class MatchManager : NetworkManager {
 			pauseKeyToggle = false;
 
 			Button quitButton = Utils.GetUI<Button>(multiUIInstance, "QuitButton");
-			quitButton.onClick.AddListener(PlayerUIQuit);
+			quitButton.onClick.AddListener(MenuUIQuit);
 
 			Button hostButton = Utils.GetUI<Button>(multiUIInstance, "HostButton");
 			Button joinButton = Utils.GetUI<Button>(multiUIInstance, "JoinButton");
@@ -243,9 +243,9 @@ public class MatchManager : NetworkManager {
 		StartCoroutine(LeaveSetup());
 	}
 
-	public void PlayerUIQuit() {
+	public void MenuUIQuit() {
 		fm.FadeOutSetup();
-		StartCoroutine(PlayerUIQuitSetup());
+		StartCoroutine(MenuUIQuitSetup());
 	}
 
 	private IEnumerator HostSetup() {
@@ -269,7 +269,7 @@ public class MatchManager : NetworkManager {
 		md.StopListening();
 	}
 
-	private IEnumerator PlayerUIQuitSetup() {
+	private IEnumerator MenuUIQuitSetup() {
 		yield return new WaitForSeconds(fm.GetFadeTime());
 		Application.LoadLevel("Menu");
 	}

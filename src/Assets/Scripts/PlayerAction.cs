@@ -91,10 +91,10 @@ public class PlayerAction : NetworkBehaviour {
 		RaycastHit[] hitList = Physics.RaycastAll(RayCastSpawn.transform.position, RayCastSpawn.transform.forward, Mathf.Infinity, mask);
 		hitList = SortByDistance(hitList);
 		for(int x = 0; x < hitList.Length; x++) {
-			Transform tempTransform = hitList[x].collider.transform.root;
-			if(tempTransform.tag == "Player" && tempTransform.name != transform.name) {
+			Transform hitRoot = hitList[x].collider.transform.root;
+			if(hitRoot.tag == "Player" && hitRoot.name != transform.name) {
 				manager.ShowHitmarker();
-				CmdPlayerTakeDamage(transform.root.name, tempTransform.name, shotDamage);
+				CmdPlayerTakeDamage(transform.root.name, hitRoot.name, shotDamage);
 				break;
 			}
 		}
